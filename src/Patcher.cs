@@ -48,9 +48,9 @@ namespace LanlaNia.GameUpdatePatcher {
                 return "ConnectPanel.m_root: not fixed (the game has no m_connectRoot or no Start: a newer change)";
             }
 
-            var m_root = new FieldDefinition("m_root",
+            var root = new FieldDefinition("m_root",
                 FieldAttributes.Public | FieldAttributes.NotSerialized, connectRoot.FieldType);
-            panel.Fields.Add(m_root);
+            panel.Fields.Add(root);
 
             var il = start.Body.GetILProcessor();
             Instruction first = start.Body.Instructions[0];
@@ -61,7 +61,7 @@ namespace LanlaNia.GameUpdatePatcher {
             il.InsertBefore(first, il.Create(OpCodes.Ldarg_0));
             il.InsertBefore(first, il.Create(OpCodes.Ldarg_0));
             il.InsertBefore(first, il.Create(OpCodes.Ldfld, connectRoot));
-            il.InsertBefore(first, il.Create(OpCodes.Stfld, m_root));
+            il.InsertBefore(first, il.Create(OpCodes.Stfld, root));
 
             return "ConnectPanel.m_root: put back (it follows m_connectRoot)";
         }
